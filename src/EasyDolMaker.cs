@@ -207,13 +207,10 @@ namespace EasyDolMaker{
 						generalDone = false;
 						
 						try{							
-							oAct.BackgroundId = noeudFils.Attributes[attDisplaySource].Value;
 							if(!oListImages.ContainsKey(noeudFils.Attributes[attDisplaySource].Value)){
-								// BackgroundId has already been set here, so an unknown source
-								// still ends up in the generated code as a pointer to an undefined
-								// array.
 								throw(new Exception());
 							}
+							oAct.BackgroundId = noeudFils.Attributes[attDisplaySource].Value;
 							generalDone = true;
 						}catch(Exception){
 							

@@ -136,6 +136,17 @@ namespace EasyDolMaker.Tests{
 		}
 
 		[Fact]
+		public void DisplayFallsBackToBgcolorOnlyForUnknownSource(){
+			string bg = Bitmap("bg.bmp", new Color[,]{{Color.White}});
+			Build("<image id=\"bg\" source=\"" + bg + "\"/><action id=\"1\"><display source=\"nope\" bgcolor=\"Blue\"/></action>"
+				+ "<action id=\"2\"><display source=\"bg\" bgcolor=\"Blue\"/></action>");
+			string c = CFile();
+			Assert.DoesNotContain("__nope_Pic", c);
+			Assert.Contains("void __1(){" + Environment.NewLine + "	int x, y, offset, endWhile;" + Environment.NewLine + "	u32* image;" + Environment.NewLine + "	offset = 0;" + Environment.NewLine + "	for(y=0; y<SCREEN_HEIGHT; y++){" + Environment.NewLine + "		for(x=0; x<SCREEN_WIDTH; x++)" + Environment.NewLine + "			fb[x+offset] = 0x1CFF1C6B;", c);
+			Assert.Contains("void __2(){" + Environment.NewLine + "	int x, y, offset, endWhile;" + Environment.NewLine + "	u32* image;" + Environment.NewLine + "	offset = 0;" + Environment.NewLine + "	image = __bg_Pic;", c);
+		}
+
+		[Fact]
 		public void SecondTransitionOnSameButtonKeepsFirst(){
 			Build("<action id=\"1\"><display bgcolor=\"Black\"/><transition button=\"B\" next=\"2\"/><transition button=\"B\" next=\"3\"/></action>");
 			string c = CFile();
