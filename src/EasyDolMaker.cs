@@ -142,10 +142,7 @@ namespace EasyDolMaker{
 		
 		static void xmlParser(XmlDocument xmlDoc){
 			
-			// ChildNodes[1] assumes the file opens with an XML declaration, so the root element is
-			// the second child; without a declaration this picks whatever node follows the root,
-			// or throws.
-			XmlNode noeudRacine = xmlDoc.ChildNodes[1];
+			XmlNode noeudRacine = xmlDoc.DocumentElement;
 			
 			if(!noeudRacine.Name.ToLower().Equals(tagDol)){
 				throw(new Exception("Tag \"dol\" was expected."));

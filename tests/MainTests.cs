@@ -147,6 +147,15 @@ namespace EasyDolMaker.Tests{
 		}
 
 		[Fact]
+		public void RootIsTheDocumentElement(){
+			Assert.Contains("Parsing ok.", Build("<action id=\"1\"><display bgcolor=\"Blue\"/></action>", declaration: ""));
+			Assert.Contains("void __1(){", CFile());
+			Assert.Contains("Parsing ok.", Build("<action id=\"1\"><display bgcolor=\"Blue\"/></action>", declaration: "<?xml version=\"1.0\"?><!-- menu -->"));
+			File.WriteAllText(In("build.xml"), "<dolx output=\"a.dol\" c=\"a.c\" init=\"1\"/>");
+			Assert.Contains("Tag \"dol\" was expected.", Main(In("build.xml")));
+		}
+
+		[Fact]
 		public void SecondTransitionOnSameButtonKeepsFirst(){
 			Build("<action id=\"1\"><display bgcolor=\"Black\"/><transition button=\"B\" next=\"2\"/><transition button=\"B\" next=\"3\"/></action>");
 			string c = CFile();
