@@ -18,9 +18,8 @@ namespace EasyDolMaker{
 		
 		public void getCCode(StreamWriter c){
 			c.WriteLine("	DEBUG_InitText((u32*)fb, " + Util.ToYCbYCr(couleurTexte) + ");");
-			// The text is placed inside C quotes unescaped, so a quote or backslash in it alters
-			// the emitted C.
-			c.WriteLine("	DEBUG_Print(" + Xposition + ", " + Yposition + ", \"" + texte + "\");");			
+			// Backslashes and quotes are escaped, so the C string prints the text as written.
+			c.WriteLine("	DEBUG_Print(" + Xposition + ", " + Yposition + ", \"" + texte.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\");");			
 		}
 	}
 }

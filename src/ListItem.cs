@@ -45,7 +45,7 @@ namespace EasyDolMaker{
 			for(int i=0; i<listeItem.Count; i++){
 				
 				c.WriteLine("	DEBUG_InitText((u32*)fb, ((position==" + i.ToString() + ")?" + CouleurSelection + ":" + CouleurTexte + "));");
-				c.WriteLine("	DEBUG_Print(" + Xposition + ", " + actuelYposition + ", \"" + (string)listeItem[i] + "\");");			
+				c.WriteLine("	DEBUG_Print(" + Xposition + ", " + actuelYposition + ", \"" + ((string)listeItem[i]).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\");");			
 
 				actuelYposition += 20;
 			}
