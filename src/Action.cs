@@ -86,7 +86,7 @@ namespace EasyDolMaker{
 			c.WriteLine("	offset = 0;");
 
 			if(sBackgroundId != null){
-				c.WriteLine("	image = __" + sBackgroundId.ToString() + "_Pic;");
+				c.WriteLine("	image = __" + sBackgroundId + "_Pic;");
 			}
 
 			c.WriteLine("	for(y=0; y<SCREEN_HEIGHT; y++){");

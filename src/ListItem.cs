@@ -74,7 +74,7 @@ namespace EasyDolMaker{
 			
 			for(int i=0; i<listeItem.Count; i++){
 				// Each item index is tied to its next action in the order the items were added.
-				c.WriteLine("			if(position == " + i + ") nextStep = __" + (string)listeNext[i] + ";");				
+				c.WriteLine("			if(position == " + i + ") nextStep = __" + listeNext[i] + ";");				
 			}
 
 			c.WriteLine("			position = 0;");

@@ -38,7 +38,7 @@ namespace EasyDolMaker{
 
 		public void getCCode(StreamWriter c){
 			
-			c.WriteLine("u32 __" + Id.ToString() + "_Pic[]={");
+			c.WriteLine("u32 __" + Id + "_Pic[]={");
 			// All rows but the last end with a comma; the last row is written apart so the array
 			// has no trailing comma.
 			for(int y=0; y<bmp.Height-1; y++){
