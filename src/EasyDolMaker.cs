@@ -181,7 +181,7 @@ namespace EasyDolMaker{
 		
 		static void addNewAction(XmlNode actionNode){
 			
-			bool generalDone;
+			bool backgroundSet;
 			
 			// Action setting
 			int intId = int.Parse(actionNode.Attributes[attActionId].Value);
@@ -201,22 +201,22 @@ namespace EasyDolMaker{
 						
 						// A valid image source wins; if it is missing or names an unknown image,
 						// the bgcolor attribute is used instead.
-						generalDone = false;
+						backgroundSet = false;
 						
 						try{							
 							if(!oListImages.ContainsKey(noeudFils.Attributes[attDisplaySource].Value)){
 								throw(new Exception());
 							}
 							oAct.BackgroundId = noeudFils.Attributes[attDisplaySource].Value;
-							generalDone = true;
+							backgroundSet = true;
 						}catch(Exception){
 							
 						}
 						
 						try{
-							if(!generalDone){							
+							if(!backgroundSet){							
 								oAct.BackgroundColor = noeudFils.Attributes[attDisplayBGColor].Value;
-								generalDone = true;
+								backgroundSet = true;
 							}
 							
 						}catch(Exception){
@@ -237,9 +237,9 @@ namespace EasyDolMaker{
 						string str = noeudFils.Attributes[attTextStr].Value;
 						string x = noeudFils.Attributes[attTextAbs].Value;
 						string y = noeudFils.Attributes[attTextOrd].Value;
-						string b = noeudFils.Attributes[attTextColor].Value;
+						string color = noeudFils.Attributes[attTextColor].Value;
 						
-						oAct.addText(str, x, y, b);
+						oAct.addText(str, x, y, color);
 						
 						break;
 						
